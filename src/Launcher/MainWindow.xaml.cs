@@ -662,7 +662,7 @@ namespace Launcher
 
             this.Title = launcherdataSQLite.launcherName;
 
-            this.languages = Language.GetAll(Helper.Helper.SQLiteUnpackDirectory);
+            this.languages = CommonData.Language.GetAll(Helper.Helper.SQLiteUnpackDirectory);
 
             if (this.userSettings != null && this.userSettings.savedLanguage == 0)
             {

@@ -1,0 +1,7 @@
+namespace Launcher.Data
+{
+    public class Datafile
+    {
+        public string Filepath;
+    }
+}
