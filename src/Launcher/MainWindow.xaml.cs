@@ -66,7 +66,7 @@ namespace Launcher
 
         public MainWindow()
         {
-            if (Process.GetProcessesByName(Path.GetFileNameWithoutExtension(Assembly.GetEntryAssembly().Location)).Count() > 1) { Close(); }
+            if (Process.GetProcessesByName(Path.GetFileNameWithoutExtension(Assembly.GetEntryAssembly().Location)).Count() > 1) { Close(); return; }
 
             try
             {
@@ -141,7 +141,7 @@ namespace Launcher
                 Environment.Exit(1);
             }
 
-            bool abilitatedAnyProgram = launcherdataSQLite.AbilitationACP || launcherdataSQLite.AbilitationMUC || launcherdataSQLite.AbilitationMUF || launcherdataSQLite.AbilitationREB;
+            bool abilitatedAnyProgram = launcherdataSQLite.AbilitationACP || launcherdataSQLite.AbilitationMUC || launcherdataSQLite.AbilitationMUF || launcherdataSQLite.AbilitationREB || launcherdataSQLite.AbilitationETICS;
             int companyID = launcherdataSQLite.ID;
             string companyName = launcherdataSQLite.Name;
             string companyPassword = launcherdataSQLite.Password;
@@ -552,12 +552,12 @@ namespace Launcher
                 this.grdImgLogo.Background = new SolidColorBrush(System.Windows.Media.Color.FromArgb(logoColor.A, logoColor.R, logoColor.G, logoColor.B));
             }
             // Client application icon
-            if (!File.Exists(Helper.Helper.MUunpackDirectory + @"\icon.ico"))
+            if (!File.Exists(Helper.Helper.MUunpackDirectory + @"\launcherIcon.ico"))
             {
                 Helper.Helper.ExtractIcon("Launcher", Helper.Helper.MUunpackDirectory, 0);
             }
 
-            this.Icon = BitmapFrame.Create(new Uri(Helper.Helper.MUunpackDirectory + @"\launcherIcon.ico", UriKind.Relative));
+            this.Icon = BitmapFrame.Create(new Uri(Helper.Helper.MUunpackDirectory + @"\launcherIcon.ico", UriKind.Absolute));
         }
         void setButtonsBackground()
         {
@@ -656,6 +656,7 @@ namespace Launcher
             {
                 MessageBox.Show("No SQLite database!", "Error", MessageBoxButton.OK, MessageBoxImage.Hand);
                 Close();
+                Environment.Exit(1);
             }
 
             showErrorMessages(acpPresent, rebPresent, mudPresent, eticsPresent, acpDatafileMdb, rebDatafileMdb, muDatafileMdb, eticsDatafileMdb);
@@ -684,7 +685,7 @@ namespace Launcher
                     this.AcpSaveSettings();
                 }
             }
-            else if (this.userSettings != null && (this.ACPuserSettings.savedLanguage != this.userSettings.savedLanguage))
+            else if (this.userSettings != null && this.ACPuserSettings != null && (this.ACPuserSettings.savedLanguage != this.userSettings.savedLanguage))
             {
                 this.userSettings.savedLanguage = this.ACPuserSettings.savedLanguage;
                 this.SaveSettings();
