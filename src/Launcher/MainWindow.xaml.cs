@@ -255,10 +255,10 @@ namespace Launcher
                 IniParser.Model.IniData data = parser.ReadFile(configFilePath);
 
                 if ((baseProgramVersion = data["programs"]["baseProgramVersion"]) == null) return "baseProgramVersion";
-                string[] value1 = data["programs"]["dlls"].Split(new char[] { ';' }, StringSplitOptions.RemoveEmptyEntries); if ((dlls = value1) == null) return "dlls";
+                if ((dlls = data["programs"]["dlls"].Split(new char[] { ';' }, StringSplitOptions.RemoveEmptyEntries)) == null) return "dlls";
 
                 if ((baseDatafileVersion = data["datafiles"]["baseDatafileVersion"]) == null) return "baseDatafileVersion";
-                string[] value2 = data["datafiles"]["datafiles"].Split(new char[] { ';' }, StringSplitOptions.RemoveEmptyEntries); if ((datafiles = value2) == null) return "datafiles";
+                if ((datafiles = data["datafiles"]["datafiles"].Split(new char[] { ';' }, StringSplitOptions.RemoveEmptyEntries)) == null) return "datafiles";
 
                 if ((serverUrl = data["serverInfo"]["serverUrl"]) == null) return "serverUrl";
                 if ((requireUpdate = data["serverInfo"]["requireUpdate"]) == null) return "requireUpdate";
